@@ -1,0 +1,11 @@
+using Garletor.MultiTerm.Widget.Application.Properties;
+
+namespace Garletor.MultiTerm.Widget.Application
+{
+    public enum ConnectionIconType
+    {
+        Connected,
+        Disconnected,
+        Reconnecting
+    }
+}
