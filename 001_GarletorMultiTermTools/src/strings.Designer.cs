@@ -111,7 +111,7 @@ namespace Garletor.MultiTerm.Tools {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Local termbases are now updated in %0 ( %1 ).
+        ///   Looks up a localized string similar to Local termbases are now updated in {0} ( {1} ).
         /// </summary>
         internal static string LocalTermbasesUpdated {
             get {
