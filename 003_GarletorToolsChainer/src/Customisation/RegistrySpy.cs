@@ -276,14 +276,16 @@ namespace Garletor.Tools.Chainer.Customisation
 
             if (registryView == View.Normal)
             {
+                // work around bug in framework where not found as value but parent exists is treated as empty string value.
+                // ValueExists opens and closes the key itself, so it runs before the key is opened here: Mono's
+                // registry shares one handle between both opens, and closing one empties the other.
+                if (!ValueExists(valuePath, View.Normal))
+                {
+                    throw new ArgumentException(string.Format(NOSUCHPATH, valuePath), "valuePath");
+                }
                 using (RegistryKey subKey = GetRegistryKey(subPath))
                 {
                     if (subKey == null)
-                    {
-                        throw new ArgumentException(string.Format(NOSUCHPATH, valuePath), "valuePath");
-                    }
-                    // work around bug in framework where not found as value but parent exists is treated as empty string value.
-                    if (!ValueExists(valuePath, View.Normal))
                     {
                         throw new ArgumentException(string.Format(NOSUCHPATH, valuePath), "valuePath");
                     }
