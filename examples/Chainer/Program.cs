@@ -9,7 +9,7 @@ namespace Garletor.Examples.Chainer
 	/// <summary>
 	/// Example of the chainer libraries: hosts a data collector control with the UI suppressed, then
 	/// asks each spy one question.
-	/// Usage: Chainer.exe productCode folder fileName xmlFile registryValuePath
+	/// Usage: Chainer.exe productCode folder fileName xmlFile registryValuePath alternateViewValuePath
 	/// </summary>
 	static class Program
 	{
@@ -38,6 +38,10 @@ namespace Garletor.Examples.Chainer
 			var system=ChainerServices.SystemInfo;
 			Console.WriteLine("OS version {0}, 64-bit: {1}, Chainer running: {2}", system.VersionNumber, system.Is64BitOS,
 				system.IsProcessRunning("Chainer"));
+			Console.WriteLine("OS product {0}, service pack {1}, workgroup '{2}', shutdown privilege granted: {3}, enabled: {4}",
+				system.OSProduct, system.ServicePackMajor, system.WorkGroup, system.PrivilegeIsGranted(Privilege.Shutdown),
+				system.PrivilegeIsEnabled(Privilege.Shutdown));
+			Console.WriteLine("{0} (alternate view) = {1}", args[5], ChainerServices.RegistryInfo.GetValue(args[5], RegistrySpy.View.Alternate));
 		}
 	}
 }

@@ -30,6 +30,14 @@ namespace Garletor.Tests
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Host.Registry);
 			Environment.SetEnvironmentVariable("windir", Path.Combine(Host.Root, "windows"));
 			Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Host.Root, "all"));
+			Environment.SetEnvironmentVariable("GARLETOR_WORKGROUP", "TRANSLATORS");
+			// The alternate registry view of the WinApi stand-in: a folder a key, a file a value.
+			var alternate = Directory.CreateDirectory(Path.Combine(Host.Root, "alternate", "HKEY_LOCAL_MACHINE", "Software", "Demo", "Sub")).Parent.FullName;
+			Environment.SetEnvironmentVariable("GARLETOR_ALTERNATE_REGISTRY", Path.Combine(Host.Root, "alternate"));
+			File.WriteAllText(Path.Combine(alternate, "Edition"), "REG_SZ\nSixty-four\n");
+			File.WriteAllText(Path.Combine(alternate, "Build"), "REG_DWORD\n1523\n");
+			File.WriteAllText(Path.Combine(alternate, "Languages"), "REG_MULTI_SZ\nen-US\nde-DE\n");
+			File.WriteAllText(Path.Combine(alternate, "@"), "REG_SZ\ndefault\n");
 			const string userData = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\";
 			// Packed GUIDs, as Windows Installer writes them.
 			using (var key = Registry.LocalMachine.CreateSubKey(userData + UserSid + @"\Products\87654321DCBA10FE32547698BADCFE10\InstallProperties"))
@@ -185,6 +193,45 @@ namespace Garletor.Tests
 			var self = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
 			Assert.True(system.IsProcessRunning(self.ToUpperInvariant()));
 			Assert.False(system.IsProcessRunning(self + ".exe"));
+		}
+
+		[Fact]
+		public void SystemSpyAsksWindowsThroughTheStandIn()
+		{
+			var system = ChainerServices.SystemInfo;
+			Assert.Equal(SystemSpy.OSProductTypes.WorkStation, system.OSProduct);
+			Assert.Equal(0, system.ServicePackMajor);
+			Assert.Equal("TRANSLATORS", system.WorkGroup);
+			Assert.True(system.PrivilegeIsGranted(Privilege.ChangeNotify));
+			Assert.True(system.PrivilegeIsEnabled(Privilege.ChangeNotify));
+			// SeShutdownPrivilege stands for the capability CAP_SYS_BOOT (22).
+			var effective = File.ReadAllLines("/proc/self/status").Single(line => line.StartsWith("CapEff:")).Substring(7).Trim();
+			Assert.Equal((Convert.ToUInt64(effective, 16) >> 22 & 1) == 1, system.PrivilegeIsEnabled(Privilege.Shutdown));
+		}
+
+		[Fact]
+		public void RegistrySpyReadsTheAlternateViewAndReportsWhatIsMissing()
+		{
+			var registry = ChainerServices.RegistryInfo;
+			var alternate = RegistrySpy.View.Alternate;
+			Assert.True(registry.KeyExists(@"HKLM\Software\Demo", alternate));
+			Assert.False(registry.KeyExists(@"HKLM\Software\None", alternate));
+			Assert.True(registry.ValueExists(@"HKLM\Software\Demo\Edition", alternate));
+			Assert.False(registry.ValueExists(@"HKLM\Software\Demo\None", alternate));
+			Assert.False(registry.ValueExists(@"HKLM\Software\None\Edition", alternate));
+			Assert.Equal(1, registry.SubkeyCount(@"HKLM\Software\Demo", alternate));
+			Assert.Equal(4, registry.ValueCount(@"HKLM\Software\Demo", alternate));
+			Assert.Equal("Sixty-four", registry.GetValue(@"HKLM\Software\Demo\Edition", alternate));
+			Assert.Equal(1523, registry.GetValue(@"HKLM\Software\Demo\Build", alternate));
+			Assert.Equal(new[] { "en-US", "de-DE" }, registry.GetValue(@"HKLM\Software\Demo\Languages", alternate));
+			Assert.Equal("default", registry.GetValue(@"HKLM\Software\Demo\", alternate));
+
+			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKLM\Software\Demo\None", alternate));
+			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKLM\Software\None\Edition", alternate));
+			Assert.Throws<ArgumentException>(() => registry.SubkeyCount(@"HKLM\Software\None", alternate));
+			// A bare hive path opens no key in the alternate view.
+			Assert.False(registry.KeyExists("HKLM", alternate));
+			Assert.Throws<ArgumentException>(() => registry.ValueCount("HKEY_LOCAL_MACHINE", alternate));
 		}
 
 		[Fact]
