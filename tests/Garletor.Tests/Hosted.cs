@@ -29,10 +29,10 @@ namespace Garletor.Tests
 		}
 
 		/// <summary>
-		/// Starts the program beside the tests, presses Enter in the window titled closeTitle once it shows,
-		/// and returns the exit code.
+		/// Starts the program beside the tests, types the keys (xdotool's names) into the window titled
+		/// closeTitle once it shows, and returns the exit code.
 		/// </summary>
-		public int Run(string program, string closeTitle, params string[] args)
+		public int Run(string program, string closeTitle, string keys, params string[] args)
 		{
 			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
 			{ UseShellExecute = false };
@@ -43,7 +43,7 @@ namespace Garletor.Tests
 			{
 				for (int tries = 0; tries < 60 && !process.HasExited; tries++)
 				{
-					if (closeTitle != null && Xdotool("search --name \"^" + closeTitle + "$\" windowfocus --sync key Return") == 0)
+					if (closeTitle != null && Xdotool("search --name \"^" + closeTitle + "$\" windowfocus --sync key --delay 300 " + keys) == 0)
 						closeTitle = null;
 					process.WaitForExit(1000);
 				}

@@ -42,7 +42,7 @@ namespace Garletor.Tests
 				File.WriteAllText(Path.Combine(Termbases(host), "Glossary.mdb"), "earlier");
 				host.SetRegistryValue(false, @"Software\Drarovex\MultiTerm", "Backup", "/srv/backups");
 
-				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title, mtMaster));
+				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title, "Return", mtMaster));
 
 				Assert.Equal("legal", File.ReadAllText(Path.Combine(Termbases(host), "Legal EN_DE.mdb")));
 				Assert.Equal("earlier", File.ReadAllText(Path.Combine(Termbases(host), "Glossary.mdb")));
@@ -71,7 +71,7 @@ namespace Garletor.Tests
 				if (machine)
 					host.SetRegistryValue(true, key, "MasterDB", "Central");
 
-				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title));
+				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title, "Return"));
 
 				Assert.Contains("data source=" + mtMaster, Log(host));
 				Assert.True(File.Exists(Path.Combine(Termbases(host), "Glossary.mdb")));
@@ -86,7 +86,7 @@ namespace Garletor.Tests
 				host.SetRegistryValue(true, @"SOFTWARE\Drarovex\MultiTerm\ServerDatabaseInfo", "Location", host.Root);
 				host.SetRegistryValue(true, @"SOFTWARE\Drarovex\MultiTerm\ServerDatabaseInfo", "MasterDB", "Missing");
 
-				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title, Path.Combine(host.Root, "none.mdb")));
+				Assert.Equal(0, host.Run("LocalTermbaseUpdate.exe", Title, "Return", Path.Combine(host.Root, "none.mdb")));
 
 				Assert.Equal("Cannot locate MTMaster", Log(host).Trim());
 			}
