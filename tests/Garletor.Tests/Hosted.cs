@@ -43,7 +43,7 @@ namespace Garletor.Tests
 			{
 				for (int tries = 0; tries < 60 && !process.HasExited; tries++)
 				{
-					if (closeTitle != null && Xdotool("search --name \"^" + closeTitle + "$\" windowfocus --sync key --delay 300 " + keys) == 0)
+					if (closeTitle != null && Xdotool("search --name \"^" + closeTitle + "$\" key --window %1 --delay 300 " + keys) == 0)
 						closeTitle = null;
 					process.WaitForExit(1000);
 				}
