@@ -339,8 +339,9 @@ namespace Garletor.MultiTerm.Widget.Application
         private void OnBackToSearchResultsClick(object sender, RoutedEventArgs e)
         {
             ResizeMode = ResizeMode.NoResize;
-            // A handler is added on every back click, so each extra click before the fade ends
-            // adds another CloseResultsWindow call to run when it completes.
+            // The handler is removed before it is added, so however often back is clicked before
+            // the fade ends, CloseResultsWindow runs once when it completes.
+            _EndShowResultsStoryBoard.Completed -= new EventHandler(_EndShowResultsStoryBoard_Completed);
             _EndShowResultsStoryBoard.Completed += new EventHandler(_EndShowResultsStoryBoard_Completed);
             BeginStoryboard(_EndShowResultsStoryBoard);
         }
@@ -438,6 +439,7 @@ namespace Garletor.MultiTerm.Widget.Application
                 TermbaseInfoPanel.ToolTip = SharedUi.GetTooltipContent(string.Format(ResourceLibrary.GetString("ReadTermbasePDF")));
                 // The handler is removed before it is added, so selecting many results that have
                 // PDFs still leaves only one subscription and one PDF launch per click.
+                TermbaseInfoPanel.MouseLeftButtonUp -= infoPanel_MouseLeftButtonUp;
                 TermbaseInfoPanel.MouseLeftButtonUp += infoPanel_MouseLeftButtonUp;
             }
             else

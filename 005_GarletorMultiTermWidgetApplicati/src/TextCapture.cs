@@ -32,6 +32,16 @@ internal class TextCapture
 	{
 	}
 
+	/// <summary>
+	/// Starts (or restarts) the mouse monitor, reporting the mouse button pressed with the modifier key.
+	/// </summary>
+	internal void StartMouseMonitor(int mouseButton, int modifierKey)
+	{
+		_MouseMonitor.OnMouseMonitor -= MouseMonitorEvent;
+		_MouseMonitor.OnMouseMonitor += MouseMonitorEvent;
+		_MouseMonitor.Start(mouseButton, modifierKey);
+	}
+
 	public event CaptureTextHandler CaptureTextHandler;
 	public event PreCaptureTextHandler PreCaptureTextHandler;
 
@@ -42,7 +52,7 @@ internal class TextCapture
 		int n = 0;
 		IWCaptureX textCapture = new WCaptureXClass();
 		textCapture.GetCursorInfo(out x, out y, out n);
-		CaptureWordFromXY(x, y, n);
+		CaptureWordFromXY(n, x, y);
 	}
 
 	private void MouseMonitorEvent(int hwnd, int x1, int y1, int x2, int y2)

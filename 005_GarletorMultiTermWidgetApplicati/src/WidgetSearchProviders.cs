@@ -7,7 +7,6 @@ using Garletor.MultiTerm.Core.Resources;
 using System.Collections.Generic;
 using System.Linq;
 using Garletor.MultiTerm.Client.UI;
-using Garletor.MultiTerm.Client.UI.WPF.Dictionary;
 
 namespace Garletor.MultiTerm.Widget.Application
 {
