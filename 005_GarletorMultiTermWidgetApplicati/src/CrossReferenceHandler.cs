@@ -22,9 +22,11 @@ namespace Garletor.MultiTerm.Widget.Application
     {
         private static readonly ILog _Logger = GenericLogger.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
-        private Style _TextStyle;
-        private Style _XrefStyle;
-        private RoutedEventHandler _LinkHandler;
+        // Held as object (a Style, a Style and a RoutedEventHandler), so that the class and its static
+        // entry lookups also load where WPF is absent, as under Mono.
+        private object _TextStyle;
+        private object _XrefStyle;
+        private object _LinkHandler;
 
         public
         CrossReferenceHandler(Style textStyle, Style xrefStyle, RoutedEventHandler linkHandler)
@@ -44,7 +46,7 @@ namespace Garletor.MultiTerm.Widget.Application
             _Logger.Debug("Parsing field content " + fieldValue);
 
             // reset to normal text formatting
-            textBlock.Style = _TextStyle;
+            textBlock.Style = (Style)_TextStyle;
 
             // parse the cross-reference
             XmlReader reader = XmlReader.Create(new System.IO.StringReader("<data>" + fieldValue + "</data>"));
@@ -221,10 +223,11 @@ namespace Garletor.MultiTerm.Widget.Application
                         {
                             // make a hyperlink element
                             Hyperlink run = new Hyperlink();
+                            run.Style = (Style)_XrefStyle;
                             run.Tag = new CrossReferenceItem(xrefType, attrValue);
                             run.Inlines.Add(new Run(reader.Value));
                             run.ToolTip = SharedUi.GetTooltipContent(tooltipText);
-                            run.Click += _LinkHandler;
+                            run.Click += (RoutedEventHandler)_LinkHandler;
                             textBlock.Inlines.Add(run);
                             // enable tab focus
                             KeyboardNavigation.SetControlTabNavigation(textBlock, KeyboardNavigationMode.Local);

@@ -110,7 +110,7 @@ namespace Garletor.MultiTerm.Widget.Application
 			providerXmlElement.Add(new XElement("Icon", searchProvider.IconPath));
 
 			// Save the image to the custom settings directory
-			string imagePath = Path.GetDirectoryName(SettingsPath) + "\\" + searchProvider.IconPath;
+			string imagePath = Path.Combine(Path.GetDirectoryName(SettingsPath), searchProvider.IconPath);
 			// Icons are copied beside the settings file so GetWebSearchProviders can load them
 			// from disk, where users may replace them.
 			searchProvider.Icon.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
@@ -151,7 +151,7 @@ namespace Garletor.MultiTerm.Widget.Application
 					try
 					{
 						// Get the image from the custom settings directory
-						string imagePath = Path.GetDirectoryName(SettingsPath) + "\\" + providerXml.Element("Icon").Value;
+						string imagePath = Path.Combine(Path.GetDirectoryName(SettingsPath), providerXml.Element("Icon").Value);
 						// Bitmap.FromFile keeps the image file open while the bitmap lives.
 						nextProvider.Icon = (Bitmap)Bitmap.FromFile(imagePath);
 					}
