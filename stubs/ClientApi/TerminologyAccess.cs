@@ -48,7 +48,7 @@ namespace Garletor.MultiTerm.Client.Api
         /// The connected termbases: the local repository's, then each server's.
         /// </summary>
         public ReadOnlyCollection<Termbase> ConnectedTermbases =>
-            LocalRepository.GenericTermbases.Concat(_ServerRepositories.SelectMany(r => r.ConnectedTermbases)).Where(t => t.IsConnected).ToList().AsReadOnly();
+            LocalRepository.GenericTermbases.Concat(_ServerRepositories.SelectMany(r => r.Termbases)).Where(t => t.IsConnected).ToList().AsReadOnly();
     }
 
     /// <summary>
