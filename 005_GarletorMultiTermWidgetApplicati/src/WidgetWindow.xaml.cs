@@ -131,9 +131,11 @@ namespace Garletor.MultiTerm.Widget.Application
         {
             Dispatcher.Invoke(new Action(() =>
             {
-                txtSearch.Text = text;
                 Show();
                 Activate();
+                if (string.IsNullOrEmpty(text))
+                    return;
+                txtSearch.Text = text;
                 if (_WidgetSettings.IsAutoSearchEnabled())
                     Search();
             }));

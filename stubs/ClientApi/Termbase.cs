@@ -65,17 +65,18 @@ namespace Garletor.MultiTerm.Client.Api
         public ReadOnlyCollection<DefinitionIndex> IndicesReadable => Indices;
 
         /// <summary>
-        /// The entry with the given id, holding only the asked indices (matched by label), in their order.
+        /// The entry with the given id, holding only the asked indices (matched by label, each once), in
+        /// their order; null when no entry has this id.
         /// </summary>
         public Entry GetEntry(int id, List<DefinitionIndex> indices)
         {
             var concept = _Concepts.FirstOrDefault(c => (int)c.Element("concept") == id);
             if (concept == null)
-                throw new ArgumentOutOfRangeException(nameof(id), id, "No entry has this id.");
+                return null;
             var entry = new Entry(id, Fields(concept));
-            foreach (var index in indices)
-                foreach (var language in concept.Elements("languageGrp").Where(g => (string)g.Element("language").Attribute("type") == index.Label))
-                    entry.Indexes.Add(new EntryIndex(index.Label, (string)language.Element("language").Attribute("lang"), Fields(language),
+            foreach (var label in indices.Select(i => i.Label).Distinct())
+                foreach (var language in concept.Elements("languageGrp").Where(g => (string)g.Element("language").Attribute("type") == label))
+                    entry.Indexes.Add(new EntryIndex(label, (string)language.Element("language").Attribute("lang"), Fields(language),
                         language.Elements("termGrp").Select(t => new EntryTerm((string)t.Element("term"), Fields(t))).ToList()));
             return entry;
         }

@@ -194,6 +194,8 @@ namespace Garletor.Tests
 			Assert.Null(CrossReferenceHandler.GetReferencedEntry(glossary, "English:tree", english, german));
 			Assert.Equal("house", CrossReferenceHandler.GetReferencedEntryByNumber(glossary, "CLINK:1", english, german).Indexes[0].Terms[0].Value);
 			Assert.Throws<FormatException>(() => CrossReferenceHandler.GetReferencedEntryByNumber(glossary, "CLINK:one", english, german));
+			Assert.Null(CrossReferenceHandler.GetReferencedEntryByNumber(glossary, "CLINK:9", english, german));
+			Assert.Single(CrossReferenceHandler.GetReferencedEntryByNumber(glossary, "CLINK:1", english, english).Indexes);
 		}
 
 		[Fact]
