@@ -117,7 +117,7 @@ namespace Garletor.MultiTerm.Tools
 
 				String connectionString = "Provider=Microsoft.JET.OLEDB.4.0;data source=" + mtMaster;
 				OleDbCommand cmd = new OleDbCommand();
-				OleDbConnection conn = new OleDbConnection(connectionString);
+				using OleDbConnection conn = new OleDbConnection(connectionString);
 
 				WriteMessage(strings.OpenWithConnectionString + connectionString);
 				conn.Open();
@@ -127,13 +127,13 @@ namespace Garletor.MultiTerm.Tools
 				cmd.CommandText = "SELECT PhysicalName, Path, FriendlyName FROM Termbases"; //MXW_1 is Termbase Management
 				WriteMessage(strings.Executing + "SELECT PhysicalName, Path, FriendlyName FROM Termbases");
 
-				OleDbDataReader reader = cmd.ExecuteReader();
+				using OleDbDataReader reader = cmd.ExecuteReader();
 				while (reader.Read())
 				{
 					WriteMessage("--------------------------------------------------------------------------------");
-					String physicalName = reader.GetString(0);
-					String path = reader.GetString(1);
-					String friendlyName = reader.GetString(2);
+					String physicalName = reader.IsDBNull(0) ? null : reader.GetString(0);
+					String path = reader.IsDBNull(1) ? null : reader.GetString(1);
+					String friendlyName = reader.IsDBNull(2) ? null : reader.GetString(2);
 
 					//	Skip Termbase Management
 					if ((String.IsNullOrEmpty(path)) && ("MXW_1".Equals(physicalName, StringComparison.CurrentCultureIgnoreCase))) continue;

@@ -10,7 +10,7 @@ namespace System.Data.OleDb
 	/// <summary>
 	/// A connection to the database file named by the "data source" of an OLE DB connection string.
 	/// </summary>
-	public class OleDbConnection
+	public class OleDbConnection : IDisposable
 	{
 		private readonly string _DataSource;
 
@@ -48,6 +48,11 @@ namespace System.Data.OleDb
 			if (Connection != null)
 				Connection.Close();
 		}
+
+		public void Dispose()
+		{
+			Close();
+		}
 	}
 
 	/// <summary>
@@ -73,7 +78,7 @@ namespace System.Data.OleDb
 	/// <summary>
 	/// Forward-only reader over the rows of a query.
 	/// </summary>
-	public class OleDbDataReader
+	public class OleDbDataReader : IDisposable
 	{
 		private readonly SqliteDataReader _Reader;
 
@@ -92,9 +97,19 @@ namespace System.Data.OleDb
 			return _Reader.GetString(ordinal);
 		}
 
+		public bool IsDBNull(int ordinal)
+		{
+			return _Reader.IsDBNull(ordinal);
+		}
+
 		public void Close()
 		{
 			_Reader.Close();
+		}
+
+		public void Dispose()
+		{
+			Close();
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Garletor.Tests
 				connection.Open();
 				var command = connection.CreateCommand();
 				command.CommandText = "CREATE TABLE Termbases (PhysicalName TEXT, Path TEXT, FriendlyName TEXT);" +
-					"INSERT INTO Termbases VALUES ('MXW_1', '', 'Termbase Management'), ('legal', @path, 'Legal EN/DE'), ('glossary', @path, 'Glossary'), ('gone', @path, 'Gone');";
+					"INSERT INTO Termbases VALUES ('MXW_1', NULL, 'Termbase Management'), ('legal', @path, 'Legal EN/DE'), ('glossary', @path, 'Glossary'), ('gone', @path, 'Gone');";
 				command.Parameters.AddWithValue("@path", host.Root);
 				command.ExecuteNonQuery();
 			}
