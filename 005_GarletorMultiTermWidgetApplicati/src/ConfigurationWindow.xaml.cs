@@ -345,10 +345,12 @@ namespace Garletor.MultiTerm.Widget.Application
                     _WidgetSettings.SetIndex(IndexType.TargetIndex, selectedTargetIndex);
                 }
 
-                // These casts assume both combos have a selection. A stored code that matches none
-                // of the items leaves SelectedIndex at -1, and a null SelectedItem throws here.
-                _WidgetSettings.SetMouseButtonActivation(((MouseActionComboItem)mouseButtonCombo.SelectedItem).ItemData);
-                _WidgetSettings.SetMouseKeyActivation(((MouseActionComboItem)modifierKeyCombo.SelectedItem).ItemData);
+                // A stored code that matches none of the items leaves its combo without a
+                // selection; the stored code is then kept.
+                if (mouseButtonCombo.SelectedItem != null)
+                    _WidgetSettings.SetMouseButtonActivation(((MouseActionComboItem)mouseButtonCombo.SelectedItem).ItemData);
+                if (modifierKeyCombo.SelectedItem != null)
+                    _WidgetSettings.SetMouseKeyActivation(((MouseActionComboItem)modifierKeyCombo.SelectedItem).ItemData);
                 _WidgetSettings.SetFontSize(FontSlider.Value);
                 
                 Close();

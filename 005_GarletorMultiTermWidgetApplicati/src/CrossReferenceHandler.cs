@@ -98,9 +98,9 @@ namespace Garletor.MultiTerm.Widget.Application
         Entry GetReferencedEntry(Termbase termbase, string link, DefinitionIndex source, DefinitionIndex target)
         {
             Entry entry = null;
-            // The link has the form "label:term"; parts[0] names the index, and a link with no
-            // colon throws when parts[1] is read.
-            string[] parts = link.Split(new char[] { ':' });
+            // The link has the form "label:term"; parts[0] names the index, parts[1] is the rest,
+            // colons included, and a link with no colon throws when parts[1] is read.
+            string[] parts = link.Split(new char[] { ':' }, 2);
 
             TermbaseSearch search = new TermbaseSearch()
             {
@@ -167,7 +167,8 @@ namespace Garletor.MultiTerm.Widget.Application
         private void
         WrapXref(XmlReader reader, TextBlock textBlock)
         {
-            bool finished = false;
+            // A self-closing xref has no closing tag and no text, so it is done at once.
+            bool finished = reader.IsEmptyElement;
             // the attributes to search for
             string[] attrNames = { "Clink", "Tlink", "Ulink" };
             // None means the xref had no known attribute, and its text is then dropped rather than

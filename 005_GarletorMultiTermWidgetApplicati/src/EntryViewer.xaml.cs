@@ -394,9 +394,9 @@ namespace Garletor.MultiTerm.Widget.Application
             while (File.Exists(_CurrentMediaFileUrl))
             {
                 var file = new FileInfo(_CurrentMediaFileUrl);
-                // Only the byte length is compared, not the content. An existing file of equal
-                // length is reused as is; a different length moves on to the next counter.
-                var same = file.Length.Equals(_CurrentMediaData.Length); //If the data is the same to the data in the new file
+                // An existing file with the same bytes is reused as is; any other moves on to the
+                // next counter.
+                var same = file.Length.Equals(_CurrentMediaData.Length) && System.Linq.Enumerable.SequenceEqual(File.ReadAllBytes(_CurrentMediaFileUrl), _CurrentMediaData); //If the data is the same to the data in the new file
                 if (same)
                 {
                     // no need to write as we already have a file for this data

@@ -223,6 +223,7 @@ namespace Garletor.MultiTerm.Widget.Application
                 entry = termbase.GetEntry(entryId, defs);
                 SortTerms(entry, searchResult.Text); 
                 EntryViewerControl.SetEntry(termbase, entry, Source, Target);
+                EntryViewerControl.Visibility = Visibility.Visible;
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -338,9 +339,12 @@ namespace Garletor.MultiTerm.Widget.Application
 
         private void OnBackToSearchResultsClick(object sender, RoutedEventArgs e)
         {
+            // The resize grip is off while the fade-out runs; a further back click or Escape then
+            // leaves that fade to finish, so CloseResultsWindow runs once.
+            if (ResizeMode == ResizeMode.NoResize)
+                return;
             ResizeMode = ResizeMode.NoResize;
-            // The handler is removed before it is added, so however often back is clicked before
-            // the fade ends, CloseResultsWindow runs once when it completes.
+            // The handler is removed before it is added, so it is attached once.
             _EndShowResultsStoryBoard.Completed -= new EventHandler(_EndShowResultsStoryBoard_Completed);
             _EndShowResultsStoryBoard.Completed += new EventHandler(_EndShowResultsStoryBoard_Completed);
             BeginStoryboard(_EndShowResultsStoryBoard);
@@ -393,9 +397,9 @@ namespace Garletor.MultiTerm.Widget.Application
             catch (System.ComponentModel.Win32Exception ex)
             {
                 _Logger.Error(MethodBase.GetCurrentMethod().Name + " - No pdf reader found on the system");
-                // This Win32 error code is reported as having no PDF reader installed; any other
-                // Win32 failure gets the generic message.
-                if (ex.ErrorCode == -2147467259)
+                // No application associated with the file (ERROR_NO_ASSOCIATION) is reported as
+                // having no PDF reader installed; any other Win32 failure gets the generic message.
+                if (ex.NativeErrorCode == 1155)
                 {
                     AncillaryWindowManagement.ShowError(ResourceLibrary.GetString("Install_Acrobat"), ResourceLibrary.GetString("CannotDisplayPDFInformation"), ex);
                 }

@@ -54,7 +54,7 @@ namespace Garletor.MultiTerm.Widget.Application
                 try
                 {
                     System.Windows.Application.Current.MainWindow.Activate();
-                    System.Windows.Application.Current.MainWindow.ShowDialog();
+                    System.Windows.Application.Current.MainWindow.Show();
                 }
                 catch
                 {

@@ -95,6 +95,8 @@ namespace Garletor.MultiTerm.Widget.Application
             var flagImg = (System.Drawing.Bitmap)Image.FromStream(flagStream);
 
             var result = SharedUi.SourceFromBitmap(flagImg);
+            flagImg.Dispose();
+            flagStream.Dispose();
             GenericLogger.LogFunctionExit(_Logger);
             return result; 
         }

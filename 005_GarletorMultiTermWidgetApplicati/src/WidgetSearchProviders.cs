@@ -90,12 +90,12 @@ namespace Garletor.MultiTerm.Widget.Application
 		private Bitmap GetIcon(string icon)
 		{
 			var resourceName = GetType().Namespace + ".Images." + icon;
-			Stream imageStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-
+			using (Stream imageStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 			// GetManifestResourceStream returns null when the resource name does not match, and
 			// FromStream then throws; the name is the class namespace plus ".Images." plus the
-			// file name.
-			return (Bitmap)Bitmap.FromStream(imageStream);
+			// file name. The copy needs neither the stream nor the loaded image.
+			using (Image image = Bitmap.FromStream(imageStream))
+				return new Bitmap(image);
 		}
 
 		// Save a Search Provider object to the widget config file
@@ -114,6 +114,7 @@ namespace Garletor.MultiTerm.Widget.Application
 			// Icons are copied beside the settings file so GetWebSearchProviders can load them
 			// from disk, where users may replace them.
 			searchProvider.Icon.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
+			searchProvider.Icon.Dispose();
 
 			XElement mapping = new XElement("LanguageMapping");
 			mapping.Add(new XAttribute("Type", searchProvider.LanguageMappingType.ToString()));
