@@ -50,8 +50,8 @@ namespace Garletor.MultiTerm.Studio.Application
             var copyrightFont = new System.Drawing.Font("Segoe UI", 9f, System.Drawing.FontStyle.Bold);
             // Positions go through DpiAwareUtil because the splash image itself is chosen per DPI.
             var copyrightPoint = DpiAwareUtil.GetPointAdjustedForCurrentDpi(140, 185);
-            var copyrightMessage = new FormMessage(string.Empty, copyrightPoint, copyrightFont);
-            StudioPlatform.SplashScreen.AddMessage(StudioPlatform.SplashScreen.ProgressMessageKey, copyrightMessage);
+            var copyrightMessage = new FormMessage(PluginResources.Copyright, copyrightPoint, copyrightFont);
+            StudioPlatform.SplashScreen.AddMessage(CopyrightMessageKey, copyrightMessage);
 
             string buildVersion = GetBuildVersion();
             string version = string.Format(PluginResources.Version, buildVersion);

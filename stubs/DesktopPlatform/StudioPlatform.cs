@@ -56,14 +56,16 @@ namespace Garletor.MultiTerm.Desktop.Platform
         }
 
         /// <summary>
-        /// Writes the progress message and draws it at once.
+        /// Writes the progress message, near the bottom unless one was added under its key, and
+        /// draws it at once.
         /// </summary>
         internal void ShowProgress(string text)
         {
-            if (Messages.TryGetValue(ProgressMessageKey, out var progress))
+            if (!Messages.TryGetValue(ProgressMessageKey, out var progress))
             {
-                progress.Text = text;
+                Messages[ProgressMessageKey] = progress = new FormMessage(text, new Point(Font.Height, ClientSize.Height - 2 * Font.Height), Font);
             }
+            progress.Text = text;
             Refresh();
         }
 

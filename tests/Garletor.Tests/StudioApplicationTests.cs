@@ -19,16 +19,17 @@ namespace Garletor.Tests
 		}
 
 		[Fact]
-		public void SplashGetsTheProgressAndVersionLinesAndTheProductItsPlugins()
+		public void SplashGetsTheCopyrightAndVersionLinesAndTheProductItsPlugins()
 		{
 			Program.SplashScreen_Load(StudioPlatform.SplashScreen, EventArgs.Empty);
 
 			var messages = StudioPlatform.SplashScreen.Messages;
-			var progress = messages[StudioPlatform.SplashScreen.ProgressMessageKey];
-			Assert.Equal("", progress.Text);
-			Assert.True(progress.Font.Bold);
+			var copyright = messages["copyrightMessageKey"];
+			Assert.StartsWith("Copyright", copyright.Text);
+			Assert.True(copyright.Font.Bold);
+			Assert.DoesNotContain(StudioPlatform.SplashScreen.ProgressMessageKey, messages.Keys);
 			Assert.StartsWith("Version", messages["versionMessageKey"].Text);
-			Assert.True(messages["versionMessageKey"].Location.Y < progress.Location.Y);
+			Assert.True(messages["versionMessageKey"].Location.Y < copyright.Location.Y);
 
 			var product = new MultiTermStudioProduct();
 			Assert.Equal(new[] { "Garletor.MultiTerm.Studio.Editor", "Garletor.MultiTerm.Studio.Catalogue", "Garletor.MultiTerm.Studio.Administrator",
