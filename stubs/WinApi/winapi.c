@@ -30,11 +30,13 @@
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_NO_SUCH_PRIVILEGE 1313
+#define REG_NONE 0
 #define REG_SZ 1
 #define REG_EXPAND_SZ 2
 #define REG_BINARY 3
 #define REG_DWORD 4
 #define REG_MULTI_SZ 7
+#define REG_QWORD 11
 
 typedef uint16_t wchar16;
 
@@ -320,15 +322,16 @@ static int find(const char *folder, const char *name, int folders, char *path, s
 	return 0;
 }
 
-int RegOpenKeyEx(uintptr_t key, const char *subkey, uint32_t options, uint32_t sam, intptr_t *result)
+int RegOpenKeyEx(uintptr_t key, const wchar16 *name, uint32_t options, uint32_t sam, intptr_t *result)
 {
-	char base[4096], path[4096], part[256];
-	const char *folder = key_folder(key, base, sizeof base);
+	char base[4096], path[4096], part[256], text[4096];
+	const char *folder = key_folder(key, base, sizeof base), *subkey = text;
 	int slot;
 	(void)options;
 	(void)sam;
 	if (folder == NULL)
 		return ERROR_FILE_NOT_FOUND;
+	to_utf8(name, text, sizeof text);
 	snprintf(path, sizeof path, "%s", folder);
 	while (*subkey)
 	{
@@ -400,7 +403,8 @@ static unsigned char *read_value(const char *file, uint32_t *type, uint32_t *siz
 	while (length > 0 && text[length - 1] == '\n')
 		text[--length] = '\0';
 	*type = strcmp(kind, "REG_DWORD") == 0 ? REG_DWORD : strcmp(kind, "REG_BINARY") == 0 ? REG_BINARY
-		: strcmp(kind, "REG_MULTI_SZ") == 0 ? REG_MULTI_SZ : strcmp(kind, "REG_EXPAND_SZ") == 0 ? REG_EXPAND_SZ : REG_SZ;
+		: strcmp(kind, "REG_MULTI_SZ") == 0 ? REG_MULTI_SZ : strcmp(kind, "REG_EXPAND_SZ") == 0 ? REG_EXPAND_SZ
+		: strcmp(kind, "REG_QWORD") == 0 ? REG_QWORD : strcmp(kind, "REG_NONE") == 0 ? REG_NONE : REG_SZ;
 	if (*type == REG_DWORD)
 	{
 		uint32_t number = (uint32_t)strtoul(text, NULL, 0);
@@ -408,7 +412,14 @@ static unsigned char *read_value(const char *file, uint32_t *type, uint32_t *siz
 		memcpy(data, &number, 4);
 		*size = 4;
 	}
-	else if (*type == REG_BINARY)
+	else if (*type == REG_QWORD)
+	{
+		uint64_t number = strtoull(text, NULL, 0);
+		data = malloc(8);
+		memcpy(data, &number, 8);
+		*size = 8;
+	}
+	else if (*type == REG_BINARY || *type == REG_NONE)
 	{
 		uint32_t i = 0;
 		unsigned byte;

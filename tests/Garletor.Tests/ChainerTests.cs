@@ -38,6 +38,8 @@ namespace Garletor.Tests
 			File.WriteAllText(Path.Combine(alternate, "Build"), "REG_DWORD\n1523\n");
 			File.WriteAllText(Path.Combine(alternate, "Languages"), "REG_MULTI_SZ\nen-US\nde-DE\n");
 			File.WriteAllText(Path.Combine(alternate, "@"), "REG_SZ\ndefault\n");
+			File.WriteAllText(Path.Combine(alternate, "Sub", "Size"), "REG_QWORD\n5000000000\n");
+			File.WriteAllText(Path.Combine(alternate, "Sub", "Marker"), "REG_NONE\n01 02\n");
 			const string userData = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\";
 			// Packed GUIDs, as Windows Installer writes them.
 			using (var key = Registry.LocalMachine.CreateSubKey(userData + UserSid + @"\Products\87654321DCBA10FE32547698BADCFE10\InstallProperties"))
@@ -225,6 +227,9 @@ namespace Garletor.Tests
 			Assert.Equal(1523, registry.GetValue(@"HKLM\Software\Demo\Build", alternate));
 			Assert.Equal(new[] { "en-US", "de-DE" }, registry.GetValue(@"HKLM\Software\Demo\Languages", alternate));
 			Assert.Equal("default", registry.GetValue(@"HKLM\Software\Demo\", alternate));
+			Assert.True(registry.ValueExists(@"HKLM\Software\Demo\Sub\Size", alternate));
+			Assert.Equal(5000000000L, registry.GetValue(@"HKLM\Software\Demo\Sub\Size", alternate));
+			Assert.Equal(new byte[] { 1, 2 }, registry.GetValue(@"HKLM\Software\Demo\Sub\Marker", alternate));
 
 			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKLM\Software\Demo\None", alternate));
 			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKLM\Software\None\Edition", alternate));

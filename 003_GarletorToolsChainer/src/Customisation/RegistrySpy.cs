@@ -128,6 +128,11 @@ namespace Garletor.Tools.Chainer.Customisation
             {
                 throw new ArgumentException(string.Format(INVALIDPATH, valuePath), "valuePath");
             }
+            // A bare hive name holds no value name.
+            if (!valuePath.Contains(@"\"))
+            {
+                return false;
+            }
 
             // A path ending in a backslash names the key's default (unnamed) value, read here as
             // the empty name. Example: "HKLM\Software\X\" gives name "" and subPath
@@ -256,8 +261,9 @@ namespace Garletor.Tools.Chainer.Customisation
         }
 
         /// <summary>
-        /// Returns the data typed by registry kind: string, int for DWORD, byte[] for binary and
-        /// string[] for multi-string. A missing key or value throws instead of returning null.
+        /// Returns the data typed by registry kind: string, int for DWORD, long for QWORD, byte[] for
+        /// binary and string[] for multi-string. A missing key or value throws instead of returning
+        /// null.
         /// </summary>
         public object GetValue(string valuePath, View registryView)
         {
@@ -268,6 +274,10 @@ namespace Garletor.Tools.Chainer.Customisation
             if (!IsValidPath(valuePath))
             {
                 throw new ArgumentException(string.Format(INVALIDPATH, valuePath), "valuePath");
+            }
+            if (!valuePath.Contains(@"\"))
+            {
+                throw new ArgumentException(string.Format(NOSUCHPATH, valuePath), "valuePath");
             }
 
             string name = valuePath.EndsWith(@"\") ? "" : valuePath.Substring(valuePath.LastIndexOf('\\') + 1);
@@ -1059,8 +1069,15 @@ namespace Garletor.Tools.Chainer.Customisation
                         ref dataSize); // buffer size (not returned)
                     obj = blob;
                 }
-                else if (type == RegistryValueKind.Binary)
+                else if (type == RegistryValueKind.QWord)
                 {
+                    byte[] blob;
+                    result = GetBinaryValue(valueName, type, out blob, dataSize);
+                    obj = BitConverter.ToInt64(blob, 0);
+                }
+                else if (type == RegistryValueKind.Binary || type == RegistryValueKind.Unknown)
+                {
+                    // REG_NONE (Unknown) data is returned as raw bytes, as for binary.
                     byte[] blob;
                     result = GetBinaryValue(valueName, type, out blob, dataSize);
                     obj = blob;
@@ -1081,7 +1098,7 @@ namespace Garletor.Tools.Chainer.Customisation
                 }
                 else
                 {
-                    // Kinds without a branch here, such as QWORD, raise a bare SystemException
+                    // Kinds without a branch here, such as REG_LINK, raise a bare SystemException
                     // instead of returning data.
                     throw new SystemException();
                 }
@@ -1378,7 +1395,7 @@ namespace Garletor.Tools.Chainer.Customisation
             /// <returns>
             ///     A Win32 error code.
             /// </returns>
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
             private static extern int RegOpenKeyEx(uint key, string subkey, uint options, uint SAM, out IntPtr result);
 
             // for string value
