@@ -660,8 +660,8 @@ namespace Garletor.Tools.Chainer.Customisation
 			bool denied=false;
 			bool allowed=false;
 
-			// An allow rule counts only when it covers every bit in permission, a deny rule when it
-			// covers any of them. Any matching deny ends the loop and wins over any allow.
+			// A rule counts only when it covers every bit in permission. Any matching deny ends
+			// the loop and wins over any allow.
 			foreach (FileSystemAccessRule userRule in acl)
 			{
 				var principal=(NTAccount)userRule.IdentityReference.Translate(typeof(NTAccount));
@@ -671,7 +671,7 @@ namespace Garletor.Tools.Chainer.Customisation
 				{
 					var fsar=(FileSystemAccessRule)userRule;
 
-					if (AccessControlType.Deny.Equals(fsar.AccessControlType) && ((fsar.FileSystemRights & permission)!=0))
+					if (AccessControlType.Deny.Equals(fsar.AccessControlType) && ((fsar.FileSystemRights & permission)==permission))
 						denied=true;
 
 					if (AccessControlType.Allow.Equals(fsar.AccessControlType) && ((fsar.FileSystemRights & permission)==permission))
