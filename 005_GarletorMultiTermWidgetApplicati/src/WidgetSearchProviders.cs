@@ -90,10 +90,10 @@ namespace Garletor.MultiTerm.Widget.Application
 		private Bitmap GetIcon(string icon)
 		{
 			var resourceName = GetType().Namespace + ".Images." + icon;
-			using (Stream imageStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 			// GetManifestResourceStream returns null when the resource name does not match, and
 			// FromStream then throws; the name is the class namespace plus ".Images." plus the
 			// file name. The copy needs neither the stream nor the loaded image.
+			using (Stream imageStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 			using (Image image = Bitmap.FromStream(imageStream))
 				return new Bitmap(image);
 		}
