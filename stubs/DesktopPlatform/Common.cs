@@ -1,4 +1,4 @@
-// Stand-in for the desktop platform that the Studio application (006) runs on: its splash messages
+// Stand-in for the desktop platform that the Studio application runs on: its splash messages
 // and DPI helpers.
 using System;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Stand-in for the desktop platform that the Studio application (006) runs on: its product and
+// Stand-in for the desktop platform that the Studio application runs on: its product and
 // plug-in contracts.
 namespace Garletor.Core.PluginFramework
 {

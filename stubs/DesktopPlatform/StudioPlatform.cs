@@ -1,4 +1,4 @@
-// Stand-in for the desktop platform that the Studio application (006) runs on: the splash screen
+// Stand-in for the desktop platform that the Studio application runs on: the splash screen
 // and the main window in which it runs a product.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the Jet OLE DB provider (System.Data.OleDb over Microsoft.JET.OLEDB.4.0), which
-// this machine does not have. Only the members that 001 calls; the SQL is handed on to SQLite
-// through Mono.Data.Sqlite, so the MTMaster "database" here is an SQLite file.
+// this machine does not have. Only the members that LocalTermbaseUpdate calls; the SQL is handed on to
+// SQLite through Mono.Data.Sqlite, so the MTMaster "database" here is an SQLite file.
 using System;
 using System.IO;
 using Mono.Data.Sqlite;

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the Windows host's kernel32, advapi32 and Netapi32: exactly the calls that the chainer
- * library (003) makes, for Mono on Linux, which maps those DLLs here (Garletor.Tools.Chainer.dll.config).
+ * library (Garletor.Tools.Chainer) makes, for Mono on Linux, which maps those DLLs here
+ * (Garletor.Tools.Chainer.dll.config).
  *
  * - GetVersionEx: the running kernel's version (uname), a workstation, no service pack.
  * - NetGetJoinInformation: the workgroup named by GARLETOR_WORKGROUP, else the machine's domain name.

@@ -10,7 +10,7 @@ using Xunit;
 namespace Garletor.Tests
 {
 	/// <summary>
-	/// Part 004: the host loads the plug-ins built into its Plugins folder and runs the complete wizard.
+	/// The conversion host loads the plug-ins built into its Plugins folder and runs the complete wizard.
 	/// </summary>
 	public class ConvertHostTests
 	{

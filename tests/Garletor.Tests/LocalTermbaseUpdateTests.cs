@@ -4,7 +4,7 @@ using Xunit;
 namespace Garletor.Tests
 {
 	/// <summary>
-	/// Part 001: LocalTermbaseUpdate.exe run as its users start it, against an MTMaster made here.
+	/// LocalTermbaseUpdate.exe run as its users start it, against an MTMaster made here.
 	/// </summary>
 	public class LocalTermbaseUpdateTests
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace Garletor.Tests
 {
 	/// <summary>
-	/// Part 006 on the stand-in desktop platform.
+	/// The Studio application on the stand-in desktop platform.
 	/// </summary>
 	public class StudioApplicationTests
 	{

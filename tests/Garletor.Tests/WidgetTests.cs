@@ -11,7 +11,7 @@ using Xunit;
 namespace Garletor.Tests
 {
 	/// <summary>
-	/// Part 005: the widget's settings, web search providers, cross references and entries, with its
+	/// The widget's settings, web search providers, cross references and entries, with its
 	/// settings folder (XDG_DATA_HOME under Mono) and termbase folder in a temporary folder.
 	/// </summary>
 	public sealed class WidgetTests : IDisposable
