@@ -632,7 +632,7 @@ namespace Garletor.MultiTerm.Widget.Application
             var control = sender as Slider;
             // ValueChanged can fire while the XAML is still being parsed, before FontExample
             // exists, hence the null test. With the slider range of 0.5 to 3 in steps of 0.25, a
-            // scale of 1.5 on a 12-point default gives 18.
+            // scale of 1.5 on the 11-point default gives 16.5.
             if (FontExample != null)
             {
                 // Here sender is always FontSlider, so the cast from sender cannot yield null.

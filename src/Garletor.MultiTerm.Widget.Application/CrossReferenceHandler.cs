@@ -111,21 +111,21 @@ namespace Garletor.MultiTerm.Widget.Application
             };
 
             // find the index for the pattern
-            DefinitionIndex dexpIndex = null;
+            DefinitionIndex linkIndex = null;
             // Only the first index whose label matches exactly is used; with no match, null is
             // returned and no search is run.
             foreach (DefinitionIndex index in termbase.Indices)
             {
                 if (index.Label == parts[0])
                 {
-                    dexpIndex = index;
+                    linkIndex = index;
                     break;
                 }
             }
 
-            if (dexpIndex != null)
+            if (linkIndex != null)
             {
-                search.SharedSourceIndex = dexpIndex;
+                search.SharedSourceIndex = linkIndex;
                 search.IndexMatchingType = IndexMatchingType.MatchForLabel;
                 search.AddTermbase(termbase);
                 ReadOnlyCollection<SearchResult> results = search.Execute();
@@ -134,8 +134,8 @@ namespace Garletor.MultiTerm.Widget.Application
                 {
                     // The search only finds the entry id; the entry itself is fetched through the
                     // id path so both lookups load the same source and target indices.
-                    int rid = results[0].EntryId;
-                    entry = GetReferencedEntryByNumber(termbase, "CLINK:" + rid.ToString(), source, target);
+                    int entryId = results[0].EntryId;
+                    entry = GetReferencedEntryByNumber(termbase, "CLINK:" + entryId.ToString(), source, target);
                 }
             }
 

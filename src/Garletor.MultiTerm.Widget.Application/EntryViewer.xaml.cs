@@ -384,12 +384,12 @@ namespace Garletor.MultiTerm.Widget.Application
         {
             GenericLogger.LogFunctionEntry(_Logger);
 
-            var cnt = 1;
+            var counter = 1;
             // Temp file name is media name + entry id + counter + extension, e.g. "clip.wav",
             // entry 42, counter 1 gives "clip421.wav" in the temp folder. The same media in the
             // same entry therefore lands on the same name across loads.
-            _CurrentMediaFileUrl = _CurrentMediaFileUrl = Path.GetTempPath() + Path.GetFileNameWithoutExtension(_CurrentMediaName) +
-                                                  _Entry.Id + cnt + Path.GetExtension(_CurrentMediaName);
+            _CurrentMediaFileUrl = Path.GetTempPath() + Path.GetFileNameWithoutExtension(_CurrentMediaName) +
+                                                  _Entry.Id + counter + Path.GetExtension(_CurrentMediaName);
 
             while (File.Exists(_CurrentMediaFileUrl))
             {
@@ -402,9 +402,9 @@ namespace Garletor.MultiTerm.Widget.Application
                     // no need to write as we already have a file for this data
                     break;
                 }
-                cnt++;
-                _CurrentMediaFileUrl = _CurrentMediaFileUrl = Path.GetTempPath() + Path.GetFileNameWithoutExtension(_CurrentMediaName) +
-                                                  _Entry.Id + cnt + Path.GetExtension(_CurrentMediaName);
+                counter++;
+                _CurrentMediaFileUrl = Path.GetTempPath() + Path.GetFileNameWithoutExtension(_CurrentMediaName) +
+                                                  _Entry.Id + counter + Path.GetExtension(_CurrentMediaName);
             }
 
             try

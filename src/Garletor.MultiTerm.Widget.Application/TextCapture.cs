@@ -49,17 +49,17 @@ internal class TextCapture
 	{
 		int x = 0;
 		int y = 0;
-		int n = 0;
+		int hwnd = 0;
 		IWCaptureX textCapture = new WCaptureXClass();
-		textCapture.GetCursorInfo(out x, out y, out n);
-		CaptureWordFromXY(n, x, y);
+		textCapture.GetCursorInfo(out x, out y, out hwnd);
+		CaptureWordFromXY(hwnd, x, y);
 	}
 
 	private void MouseMonitorEvent(int hwnd, int x1, int y1, int x2, int y2)
 	{
-		int i1 = 0;
-		i1 |= 4; //draw outline
-		PerformCapture(i1, hwnd, x1, y1, x2, y2);
+		int options = 0;
+		options |= 4; //draw outline
+		PerformCapture(options, hwnd, x1, y1, x2, y2);
 	}
 
 	/// <summary>
@@ -67,9 +67,9 @@ internal class TextCapture
 	/// </summary>
 	private void CaptureWordFromXY(int Hwnd, int X, int Y)
 	{
-		int i1 = 0;
-		i1 |= 128; //capture full line
-		PerformCapture(i1, Hwnd, X, Y, X, Y);
+		int options = 0;
+		options |= 128; //capture full line
+		PerformCapture(options, Hwnd, X, Y, X, Y);
 	}
 
 	/// <summary>
@@ -114,7 +114,7 @@ internal class TextCapture
 		{
 			if (CheckCaptureType(currentCaptureType, CaptureType.Native))
 			{
-				IWResult res = _TextCapture.Capture((IWInput)input);
+				IWResult res = _TextCapture.Capture(input);
 				if (res != null)
 				{
 					if ((res != null) && (res.Text != null)) 
@@ -150,7 +150,7 @@ internal class TextCapture
 				input.OCRLanguage = "generic";
 				input.Options = nOptions;
 
-				IWResult res = _TextCapture.Capture((IWInput)input);
+				IWResult res = _TextCapture.Capture(input);
 				if (res != null)
 				{
 					capturedText = res.Text;

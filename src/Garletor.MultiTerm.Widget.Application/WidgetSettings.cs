@@ -57,7 +57,7 @@ namespace Garletor.MultiTerm.Widget.Application
         private const string _Zoom = "Zoom"; 
  
 
-        #region Public MultiTerm Settings public metods
+        #region Public MultiTerm Settings public methods
         // Index                 
         internal DefinitionIndex GetIndex(IndexType indexType, TerminologyAccess terminologyAccess)
         {
@@ -85,9 +85,9 @@ namespace Garletor.MultiTerm.Widget.Application
             if (index != null)
             {
                 ReadOnlyCollection<Termbase> connectedTermbases = terminologyAccess.ConnectedTermbases;
-                foreach (Termbase Termbase in connectedTermbases)
+                foreach (Termbase termbase in connectedTermbases)
                 {
-                    foreach (DefinitionIndex indexItem in Termbase.IndicesReadable)
+                    foreach (DefinitionIndex indexItem in termbase.IndicesReadable)
                     {
                         if (indexItem.Label == index)
                         {
@@ -170,11 +170,11 @@ namespace Garletor.MultiTerm.Widget.Application
             _XmlDocument.Descendants(_LocalRepository).Remove();
             XElement localRepository = new XElement(_LocalRepository);
             _SettingsRoot.Add(localRepository);
-            foreach (KeyValuePair<string, bool> Termbase in termbaseDictionary)
+            foreach (KeyValuePair<string, bool> termbase in termbaseDictionary)
             {
                 XElement termbaseElement = new XElement(_Termbase);
-                XAttribute termbaseAttributeName = new XAttribute(_PhysicalName, Termbase.Key);
-                XAttribute termbaseAttributeConnected = new XAttribute(_Connected, Termbase.Value);
+                XAttribute termbaseAttributeName = new XAttribute(_PhysicalName, termbase.Key);
+                XAttribute termbaseAttributeConnected = new XAttribute(_Connected, termbase.Value);
                 termbaseElement.Add(termbaseAttributeName);
                 termbaseElement.Add(termbaseAttributeConnected);
                 // This is the element added above, because all earlier LocalRepository elements
@@ -189,18 +189,18 @@ namespace Garletor.MultiTerm.Widget.Application
         {
             _Logger.LogFunctionEntry();
             Dictionary<string, List<string>> result = new Dictionary<string, List<string>>(); 
-            IEnumerable<XElement> serverRepositories = from srs in _XmlDocument.Descendants(_ServerRepositories).Elements(_Server) select srs;
+            IEnumerable<XElement> serverRepositories = from serverElement in _XmlDocument.Descendants(_ServerRepositories).Elements(_Server) select serverElement;
             foreach (XElement server in serverRepositories)
             {
                 // Collects termbases from every Server element whose address equals this one.
                 IEnumerable<XElement> termbases = (from termbasesList in serverRepositories where termbasesList.Attribute(_Server).Value.Equals(server.Attribute(_Server).Value) select termbasesList).Descendants(_Termbase);
-                List<String> Termbases = new List<string>();
+                List<String> physicalNames = new List<string>();
                 foreach (XElement x in termbases)
                 {
-                    Termbases.Add(x.Attribute(_PhysicalName).Value);
+                    physicalNames.Add(x.Attribute(_PhysicalName).Value);
                 }
                 // Addresses must be unique, because result.Add throws on a repeated key.
-                result.Add(server.Attribute(_Server).Value, Termbases);
+                result.Add(server.Attribute(_Server).Value, physicalNames);
             }
             _Logger.LogFunctionExit();
             return result;
@@ -227,13 +227,13 @@ namespace Garletor.MultiTerm.Widget.Application
             foreach (KeyValuePair<string, List<string>> serverTermbase in serverTermbases)
             {
                 XElement server = new XElement(_Server);
-                XAttribute serverAttribut = new XAttribute(_Server, serverTermbase.Key);
-                server.Add(serverAttribut);
+                XAttribute serverAttribute = new XAttribute(_Server, serverTermbase.Key);
+                server.Add(serverAttribute);
                 foreach (string tb in serverTermbase.Value)
                 {
                     XElement termbase = new XElement(_Termbase);
-                    XAttribute termbaseAttribut = new XAttribute(_PhysicalName, tb);
-                    termbase.Add(termbaseAttribut);
+                    XAttribute termbaseAttribute = new XAttribute(_PhysicalName, tb);
+                    termbase.Add(termbaseAttribute);
                     server.Add(termbase);
                 }
                 serverRepositories.Add(server);
@@ -244,7 +244,7 @@ namespace Garletor.MultiTerm.Widget.Application
         #endregion
 
         
-        #region Public WidgetSettings metods
+        #region Public WidgetSettings methods
         // General Settings
         public int GetSearchResultsLength()
         {
@@ -291,16 +291,14 @@ namespace Garletor.MultiTerm.Widget.Application
         
         internal System.Windows.Forms.Keys GetGlobalHotKey()
         {
-            System.Windows.Forms.KeysConverter kc = new System.Windows.Forms.KeysConverter();
+            System.Windows.Forms.KeysConverter keysConverter = new System.Windows.Forms.KeysConverter();
             // Stored as the decimal value of Keys, which is the form SetGlobalHotKey writes. The
             // default uses the same form.
-            return (System.Windows.Forms.Keys)kc.ConvertFrom(GetValue(_GlobalHotKey, _KeyCode, "393335"));
+            return (System.Windows.Forms.Keys)keysConverter.ConvertFrom(GetValue(_GlobalHotKey, _KeyCode, "393335"));
         }
 
         internal void SetGlobalHotKey(Keys value)
         {
-            string t = ((int)value).ToString();
-            t = value.ToString();
             // The integer is stored, not the key names.
             SetValue(_GlobalHotKey, _KeyCode, ((int)value).ToString());
         }
