@@ -576,7 +576,7 @@ namespace Garletor.Tools.Chainer.Customisation
 
                     // RegCloseKey returns a Win32 error code where zero means success. The handle
                     // is cleared only on success.
-                    if (result != 0)
+                    if (result != ERROR_SUCCESS)
                     {
                         return false;
                     }
@@ -753,7 +753,7 @@ namespace Garletor.Tools.Chainer.Customisation
                 // Any nonzero code, including "not found", becomes a Win32Exception carrying the
                 // native code. GetAlternateRegistryKey relies on that code to tell a missing key
                 // from other failures.
-                if (errorCode != 0) // failure
+                if (errorCode != ERROR_SUCCESS) // failure
                 {
                     throw new Win32Exception(errorCode,
                         string.Format(REPORT_CANT_OPEN_KEY, baseKey.ToString() + "\\" + keyName));
@@ -847,7 +847,7 @@ namespace Garletor.Tools.Chainer.Customisation
                         index, // child key index to enumerate
                         nameBuffer, // string buffer
                         nameBuffer.Capacity); // buffer size
-                    if (error == 0)
+                    if (error == ERROR_SUCCESS)
                     {
                         names.Add(nameBuffer.ToString());
                         // The buffer is reused for each index, so it is cleared after each name is
@@ -901,7 +901,7 @@ namespace Garletor.Tools.Chainer.Customisation
 
                     // ERROR_MORE_DATA still yields a usable name here, because data is not
                     // requested and the name has already been written.
-                    if (error == 0 || error == ERROR_MORE_DATA)
+                    if (error == ERROR_SUCCESS || error == ERROR_MORE_DATA)
                     {
                         names.Add(nameBuffer.ToString());
                         continue;
@@ -1034,14 +1034,14 @@ namespace Garletor.Tools.Chainer.Customisation
                     throw new Win32Exception(result);
                 }
 
-                object obj = null;
+                object value = null;
                 // String kinds are read as raw bytes and decoded as UTF-16, because the byte size
                 // from the first query includes the terminator.
                 if (type == RegistryValueKind.String)
                 {
                     byte[] blob;
                     result = GetBinaryValue(valueName, type, out blob, dataSize);
-                    obj = DecodeString(blob);
+                    value = DecodeString(blob);
                 }
                 else if (type == RegistryValueKind.ExpandString)
                 {
@@ -1054,7 +1054,7 @@ namespace Garletor.Tools.Chainer.Customisation
                     {
                         s = Environment.ExpandEnvironmentVariables(s);
                     }
-                    obj = s;
+                    value = s;
                 }
                 else if (type == RegistryValueKind.DWord)
                 {
@@ -1067,33 +1067,33 @@ namespace Garletor.Tools.Chainer.Customisation
                         ref type, // the type of the value
                         ref blob, // pointer to the location to load
                         ref dataSize); // buffer size (not returned)
-                    obj = blob;
+                    value = blob;
                 }
                 else if (type == RegistryValueKind.QWord)
                 {
                     byte[] blob;
                     result = GetBinaryValue(valueName, type, out blob, dataSize);
-                    obj = BitConverter.ToInt64(blob, 0);
+                    value = BitConverter.ToInt64(blob, 0);
                 }
                 else if (type == RegistryValueKind.Binary || type == RegistryValueKind.Unknown)
                 {
                     // REG_NONE (Unknown) data is returned as raw bytes, as for binary.
                     byte[] blob;
                     result = GetBinaryValue(valueName, type, out blob, dataSize);
-                    obj = blob;
+                    value = blob;
                 }
                 else if (type == RegistryValueKind.MultiString)
                 {
                     // For a multi-string, splitting on '\0' after DecodeString trims the trailing
                     // terminators gives one entry per string. Example: "a\0b\0\0" gives ["a",
                     // "b"].
-                    obj = null;
+                    value = null;
                     byte[] blob;
                     result = GetBinaryValue(valueName, type, out blob, dataSize);
                     if (result == ERROR_SUCCESS)
                     {
                         string s = DecodeString(blob);
-                        obj = s.Split('\0');
+                        value = s.Split('\0');
                     }
                 }
                 else
@@ -1110,7 +1110,7 @@ namespace Garletor.Tools.Chainer.Customisation
                     throw new Win32Exception(result);
                 }
 
-                return obj;
+                return value;
             }
 
             /// <summary>
@@ -1208,7 +1208,7 @@ namespace Garletor.Tools.Chainer.Customisation
                         {
                             throw new System.IO.IOException(string.Format(REPORT_KEY_DELETED, registryKeyName));
                         }
-                        if (error == 0)
+                        if (error == ERROR_SUCCESS)
                         {
                             continue;
                         }
@@ -1270,7 +1270,7 @@ namespace Garletor.Tools.Chainer.Customisation
                         }
                         // Data is not requested, so ERROR_MORE_DATA still means the entry exists
                         // and is counted.
-                        if (error == 0 || error == ERROR_MORE_DATA)
+                        if (error == ERROR_SUCCESS || error == ERROR_MORE_DATA)
                         {
                             continue;
                         }

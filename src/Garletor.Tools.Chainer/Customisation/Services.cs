@@ -255,7 +255,7 @@ namespace Garletor.Tools.Chainer.Customisation
 		/// </summary>
 		public const short SEARCHALL = -1;
 
-		private static readonly PathString SDLCOMMONDIR;
+		private static readonly PathString GARLETORCOMMONDIR;
 		private static readonly PathString DEFAULTLOGFOLDER;
 		private static readonly PathString TEMPFOLDER;
 		private static readonly PathString SYSNATIVEFOLDER;
@@ -276,7 +276,7 @@ namespace Garletor.Tools.Chainer.Customisation
 		static FileSpy()
 		{
 			//System.
-			SDLCOMMONDIR=new PathString(Path.Combine(
+			GARLETORCOMMONDIR=new PathString(Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "GARLETOR"));
 			DEFAULTLOGFOLDER=new PathString(Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"GARLETOR\Chainer\Logs"));
@@ -366,7 +366,7 @@ namespace Garletor.Tools.Chainer.Customisation
 			else if (specialDirectory is SpecialFolder)
 			{
 				if ((SpecialFolder)specialDirectory==SpecialFolder.GARLETORCommon)
-					return SDLCOMMONDIR;
+					return GARLETORCOMMONDIR;
 				else if ((SpecialFolder)specialDirectory==SpecialFolder.DefaultLogFolder)
 					return DEFAULTLOGFOLDER;
 				else if ((SpecialFolder)specialDirectory==SpecialFolder.SuiteFolder)
@@ -380,7 +380,7 @@ namespace Garletor.Tools.Chainer.Customisation
 				else if ((SpecialFolder)specialDirectory==SpecialFolder.PackageCache)
 					return PACKAGECACHE;
 				else if ((SpecialFolder)specialDirectory==SpecialFolder.GARLETORCommon)
-					return SDLCOMMONDIR;
+					return GARLETORCOMMONDIR;
 				else
 					throw new NotImplementedException("Programmer error. "+
 						"FileSpy.SpecialFolder enum contains a value not implemented in SpecialDirectory function.");
@@ -669,12 +669,10 @@ namespace Garletor.Tools.Chainer.Customisation
 				// Group membership counts, so rules for groups the user belongs to apply too.
 				if (user.IsInRole(principal.Value))
 				{
-					var fsar=(FileSystemAccessRule)userRule;
-
-					if (AccessControlType.Deny.Equals(fsar.AccessControlType) && ((fsar.FileSystemRights & permission)==permission))
+					if (AccessControlType.Deny.Equals(userRule.AccessControlType) && ((userRule.FileSystemRights & permission)==permission))
 						denied=true;
 
-					if (AccessControlType.Allow.Equals(fsar.AccessControlType) && ((fsar.FileSystemRights & permission)==permission))
+					if (AccessControlType.Allow.Equals(userRule.AccessControlType) && ((userRule.FileSystemRights & permission)==permission))
 						allowed=true;
 				}
 

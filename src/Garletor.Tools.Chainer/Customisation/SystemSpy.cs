@@ -61,18 +61,18 @@ namespace Garletor.Tools.Chainer.Customisation
         {
             get
             {
-                var osversioninformation = new OSVERSIONINFOEX();
+                var osVersionInfo = new OSVERSIONINFOEX();
                 // GetVersionEx uses the size field to tell the extended structure from the basic
                 // one, so it must be set before the call.
-                osversioninformation.OSVersionInfoSize = Marshal.SizeOf(typeof (OSVERSIONINFOEX));
-                if (!GetVersionEx(ref osversioninformation))
+                osVersionInfo.OSVersionInfoSize = Marshal.SizeOf(typeof (OSVERSIONINFOEX));
+                if (!GetVersionEx(ref osVersionInfo))
                 {
                     throw new Win32Exception();
                 }
 
                 // ProductType is a single byte in the native struct, which is why the enum is
                 // backed by byte.
-                return osversioninformation.ProductType;
+                return osVersionInfo.ProductType;
             }
         }
 
@@ -112,8 +112,8 @@ namespace Garletor.Tools.Chainer.Customisation
                 try
                 {
                     NetJoinStatus status;
-                    int NERR_Success = NetGetJoinInformation(null, out domPtr, out status);
-                    if (NERR_Success == 0)
+                    int result = NetGetJoinInformation(null, out domPtr, out status);
+                    if (result == 0)
                     {
                         if (status == NetJoinStatus.NetSetupWorkgroupName)
                         {
