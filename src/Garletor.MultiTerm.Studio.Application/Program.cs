@@ -80,7 +80,7 @@ namespace Garletor.MultiTerm.Studio.Application
             // FileVersion can be null or empty. No separator is added then.
             if (!string.IsNullOrEmpty(buildVersion))
             {
-                buildVersion = "-" + ' ' + buildVersion;
+                buildVersion = "- " + buildVersion;
             }
 
             return buildVersion;
