@@ -13,8 +13,9 @@ using Xunit;
 namespace Garletor.Tests
 {
 	/// <summary>
-	/// The chain's machine, made once before any registry or FileSpy use: Mono's registry and the
-	/// environment variables FileSpy reads point into a temporary folder.
+	/// The chain's machine, made once before any registry or FileSpy use: Mono's LocalMachine registry and the
+	/// environment variables FileSpy reads point into a temporary folder. Mono reads HOME once at start, so the
+	/// CurrentUser values go to a key of the tests' own, deleted at the end.
 	/// </summary>
 	public sealed class ChainerMachine : IDisposable
 	{
@@ -48,16 +49,20 @@ namespace Garletor.Tests
 				key.SetValue("87654321DCBA10FE32547698BADCFE10", "");
 			using (var key = Registry.LocalMachine.CreateSubKey(userData + UserSid + @"\Components\11111111222233334444555555555555"))
 				key.SetValue("87654321DCBA10FE32547698BADCFE10", "/opt/demo/demo.dll");
-			using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Demo\Sub"))
+			using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Garletor.Tests\Sub"))
 				key.SetValue("", "default");
-			using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Demo"))
+			using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Garletor.Tests"))
 			{
 				key.SetValue("Name", "Demo");
 				key.SetValue("Count", 3);
 			}
 		}
 
-		public void Dispose() => Host.Dispose();
+		public void Dispose()
+		{
+			Registry.CurrentUser.DeleteSubKeyTree(@"Software\Garletor.Tests", false);
+			Host.Dispose();
+		}
 	}
 
 	public class ChainerTests : IClassFixture<ChainerMachine>
@@ -169,22 +174,22 @@ namespace Garletor.Tests
 			Assert.False(RegistrySpy.IsValidPath(@"HKEY_LOCAL_MACHINEX\Software"));
 			Assert.False(RegistrySpy.IsValidPath(null));
 
-			Assert.True(registry.KeyExists(@"HKCU\Software\Demo"));
+			Assert.True(registry.KeyExists(@"HKCU\Software\Garletor.Tests"));
 			Assert.False(registry.KeyExists(@"HKCU\Software\None"));
-			Assert.True(registry.ValueExists(@"HKCU\Software\Demo\Name"));
-			Assert.False(registry.ValueExists(@"HKCU\Software\Demo\None"));
+			Assert.True(registry.ValueExists(@"HKCU\Software\Garletor.Tests\Name"));
+			Assert.False(registry.ValueExists(@"HKCU\Software\Garletor.Tests\None"));
 			Assert.False(registry.ValueExists(@"HKCU\Software\None\Name"));
-			Assert.Equal(1, registry.SubkeyCount(@"HKCU\Software\Demo"));
-			Assert.Equal(2, registry.ValueCount(@"HKCU\Software\Demo"));
-			Assert.Equal("Demo", registry.GetValue(@"HKEY_CURRENT_USER\Software\Demo\Name"));
-			Assert.Equal(3, registry.GetValue(@"HKCU\Software\Demo\Count"));
-			Assert.Equal("default", registry.GetValue(@"HKCU\Software\Demo\Sub\"));
+			Assert.Equal(1, registry.SubkeyCount(@"HKCU\Software\Garletor.Tests"));
+			Assert.Equal(2, registry.ValueCount(@"HKCU\Software\Garletor.Tests"));
+			Assert.Equal("Demo", registry.GetValue(@"HKEY_CURRENT_USER\Software\Garletor.Tests\Name"));
+			Assert.Equal(3, registry.GetValue(@"HKCU\Software\Garletor.Tests\Count"));
+			Assert.Equal("default", registry.GetValue(@"HKCU\Software\Garletor.Tests\Sub\"));
 
 			Assert.Throws<ArgumentNullException>(() => registry.KeyExists(null));
 			Assert.Throws<ArgumentException>(() => registry.KeyExists(@"HKXX\Software"));
 			Assert.Throws<ArgumentException>(() => registry.SubkeyCount(@"HKCU\Software\None"));
 			Assert.Throws<ArgumentException>(() => registry.ValueCount(@"HKCU\Software\None"));
-			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKCU\Software\Demo\None"));
+			Assert.Throws<ArgumentException>(() => registry.GetValue(@"HKCU\Software\Garletor.Tests\None"));
 		}
 
 		[Fact]
